@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+namespace braroRia.Lib.Programmation.Bootloader
+{
+    public static class BinaryFileComparer
+    {
+        /// <summary>
+        /// Returns true only when both files exist, have equal length and match byte for byte. Any
+        /// exception while reading also yields false.
+        /// </summary>
+        public static bool isEquals(string FileName1, string FileName2)
+        {
+            bool ok = true;
+            if (!File.Exists(FileName1)) { return false; }
+            if (!File.Exists(FileName2)) { return false; }
+
+            BinaryReader BR1 = new BinaryReader(File.OpenRead(FileName1));
+            BinaryReader BR2 = new BinaryReader(File.OpenRead(FileName2));
+            try
+            {
+                // On a length mismatch the loop below never runs, so differing lengths return
+                // false without reading any data.
+                if (BR1.BaseStream.Length != BR2.BaseStream.Length) { ok = false; }
+                while (ok && (BR1.BaseStream.Position < BR1.BaseStream.Length && BR2.BaseStream.Position < BR2.BaseStream.Length))
+                {
+                    if (BR1.ReadByte() != BR2.ReadByte()) { ok = false; }
+                }
+            }
+            catch (Exception) { ok = false; }
+            finally { BR1.Close(); BR2.Close(); }
+            return ok;
+        }
+    }
+}
