@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Threading;
 using System.Drawing;
-using braroRia.Lib.Programmation.Fichiers;
 
 namespace braroRia.Lib.Programmation.Bootloader {
     public partial class Program_Comp : UserControl {

@@ -1,0 +1,11 @@
+using System.IO.Ports;
+
+namespace braroRia.Lib.Communication.ezSerialPort
+{
+    /// <summary>
+    /// Port série utilisé par le bootloader et le YModem.
+    /// </summary>
+    public class SafeSerialPort : SerialPort
+    {
+    }
+}
