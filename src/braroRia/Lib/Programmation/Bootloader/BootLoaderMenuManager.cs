@@ -404,7 +404,10 @@ namespace braroRia.Lib.Programmation.Bootloader
             if (br == null)
                 return false;
             long fLen = br.BaseStream.Length;
-            return false;
+            BinCodeFile bcf = new BinCodeFile(br, Path.GetFileName(fileName), (int)TargetEnum.STM32);
+            bool success = ManageDownload(bcf);
+            bcf.Close();
+            return success;
 
 
         }

@@ -524,6 +524,7 @@ namespace braroRia.Lib.Programmation.Bootloader
                     {
                         JournalExe.AddEvent("Timeout : " + (DateTime.Now - start).TotalMilliseconds.ToString());
                     }
+                    nbRetry++;
                 }
             } // End nbretry while < nbpacketretry
         }
@@ -765,12 +766,12 @@ namespace braroRia.Lib.Programmation.Bootloader
         public void UploadFile(string filename)
         {
             // verifie l'existance du fichier. sinon on le crée.
-            if (File.Exists(FileName))
+            if (File.Exists(filename))
             {
-                File.Delete(FileName);
+                File.Delete(filename);
             }
             // création du fichier
-            BinaryWriter bw = new BinaryWriter(File.Create(FileName));
+            BinaryWriter bw = new BinaryWriter(File.Create(filename));
             try
             {
                 UploadFile(bw, filename);
