@@ -1,4 +1,5 @@
 using System.IO.Ports;
+using System.Linq;
 using System.Windows.Forms;
 using App_MajS160Distrib;
 using braroRia.Lib.Communication.ezSerialPort;
@@ -7,6 +8,7 @@ using Xunit;
 
 namespace braroRia.Tests
 {
+    [Collection("Board")]
     public class StartTests
     {
         [Fact]
@@ -20,10 +22,10 @@ namespace braroRia.Tests
                 Assert.Same(blmm, Priv.Get<BootLoaderSN_Comp>(form, "bootLoaderSN_Comp").Blmm);
 
                 ComboBox ports = Priv.Get<ComboBox>(Priv.Get<SerialPortSelector_Comp>(form, "serialPortSelector_Comp"), "cb_SerialPort");
-                ports.Items.Add("/dev/ttyUSB97");
-                ports.SelectedItem = "/dev/ttyUSB97";
+                Assert.Contains(BoardFixture.ProgramPort, ports.Items.Cast<string>());
+                ports.SelectedItem = BoardFixture.ProgramPort;
 
-                Assert.Equal("/dev/ttyUSB97", blmm.Sp.PortName);
+                Assert.Equal(BoardFixture.ProgramPort, blmm.Sp.PortName);
                 Assert.Same(blmm.Sp, blmm.Ymm.sp);
                 Assert.Equal(115200, blmm.Sp.BaudRate);
                 Assert.Equal(8, blmm.Sp.DataBits);
