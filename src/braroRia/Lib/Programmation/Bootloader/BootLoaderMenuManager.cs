@@ -144,8 +144,12 @@ namespace braroRia.Lib.Programmation.Bootloader
             if (eh != null)
             {
                 // Raised on whichever thread changed the value, often the watcher thread, so UI
-                // handlers must marshal to the UI thread.
+                // handlers must marshal to the UI thread. The port is left alone meanwhile, so a
+                // transfer waiting on the UI thread goes ahead instead of blocking that marshalling.
+                bool holded = _ActivityHolded;
+                _ActivityHolded = true;
                 eh(this, null);
+                _ActivityHolded = holded;
             }
         }
         /// <summary>
