@@ -50,8 +50,14 @@ namespace App_MajS160Distrib
 
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Arrête le thread de surveillance du bootloader.
+            // Arrête le thread de surveillance du bootloader, en traitant ses appels à la fenêtre
+            // jusqu'à ce qu'il ferme le port.
             Blmm.Started = false;
+            while (Blmm.Sp != null && Blmm.Sp.IsOpen)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
         }
 
         private void InitializeComponent()
