@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using App_MajS160Distrib;
 using braroRia.Lib.Communication.ezSerialPort;
@@ -33,6 +36,60 @@ namespace braroRia.Tests
                 Assert.Equal(StopBits.One, blmm.Sp.StopBits);
                 Assert.False(blmm.Sp.IsOpen);
             }
+        }
+
+        /// <summary>Program.Main as a fresh process runs it; whenShown acts in the window once shown.</summary>
+        static int RunProgram(string[] args, Action<MainForm> whenShown)
+        {
+            MainForm.ModeAuto = true;
+            MainForm.FinTest = false;
+            bool done = false;
+            Timer timer = new Timer();
+            timer.Interval = 200;
+            timer.Tick += (s, e) =>
+            {
+                MainForm form = Application.OpenForms.OfType<MainForm>().FirstOrDefault();
+                if (form != null && form.Visible && !done)
+                {
+                    done = true;
+                    whenShown(form);
+                }
+            };
+            timer.Start();
+            try
+            {
+                return (int)typeof(MainForm).Assembly.GetType("App_MajS160Distrib.Program")
+                    .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AutomaticMode_ClosesOnceASequenceHasEnded_Exit1014()
+        {
+            List<string> shown = null;
+            string title = null;
+            int exitCode = RunProgram(new[] { "S200967" }, form =>
+            {
+                title = form.Text;
+                shown = MessageBoxes.During(() => Priv.Get<Button>(Priv.Get<Program_Comp>(form, "program_Comp"), "bp_StartProgSeq").PerformClick());
+            });
+
+            Assert.Equal(1014, exitCode);
+            Assert.Contains("S200967", title);
+            Assert.StartsWith("Le fichier à downloader n'existe pas.", Assert.Single(shown));
+        }
+
+        [Fact]
+        public void ManualMode_StaysOpenUntilClosed_Exit0()
+        {
+            int exitCode = RunProgram(new string[0], form => form.Close());
+
+            Assert.Equal(0, exitCode);
+            Assert.False(MainForm.ModeAuto);
         }
     }
 }
