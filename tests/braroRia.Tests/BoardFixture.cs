@@ -29,9 +29,9 @@ namespace braroRia.Tests
         }
 
         /// <summary>Powers the board on, its flash erased.</summary>
-        public void Start()
+        public void Start(string versionBL = VersionBL)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BoardStub.exe") + " " + BoardPort + " " + VersionBL + " " + VersionBoard);
+            ProcessStartInfo psi = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BoardStub.exe") + " " + BoardPort + " " + versionBL + " " + VersionBoard);
             psi.UseShellExecute = false;
             psi.RedirectStandardOutput = true;
             board = Process.Start(psi);
@@ -55,6 +55,18 @@ namespace braroRia.Tests
             BootLoaderMenuManager blmm = new BootLoaderMenuManager();
             blmm.Sp = YModemConfig.initPort(ProgramPort);
             return blmm;
+        }
+
+        /// <summary>DetectBL on a new port, once what the board sent before is read away.</summary>
+        public static bool DetectsBootloader(BootLoaderMenuManager blmm)
+        {
+            blmm.Sp = YModemConfig.initPort(ProgramPort);
+            blmm.Sp.Open();
+            Thread.Sleep(100);
+            blmm.Sp.DiscardInBuffer();
+            bool detected = blmm.DetectBL();
+            blmm.Sp.Close();
+            return detected;
         }
 
         public static string TempFile(string name, int size)

@@ -14,10 +14,5 @@ namespace braroRia.Tests
         {
             return (T)o.GetType().GetField(name, All).GetValue(o);
         }
-
-        public static object Call(object o, string name, params object[] args)
-        {
-            return o.GetType().GetMethod(name, All).Invoke(o, args);
-        }
     }
 }

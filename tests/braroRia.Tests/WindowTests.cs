@@ -66,13 +66,7 @@ namespace braroRia.Tests
 
         void AssertJumped()
         {
-            blmm.Sp = YModemConfig.initPort(BoardFixture.ProgramPort);
-            // The menu byte the board sent before it read '3' is still on the line.
-            blmm.Sp.Open();
-            System.Threading.Thread.Sleep(100);
-            blmm.Sp.DiscardInBuffer();
-            bool detected = blmm.DetectBL();
-            blmm.Sp.Close();
+            bool detected = BoardFixture.DetectsBootloader(blmm);
             board.Stop();
             board.Start();
             Assert.False(detected);
