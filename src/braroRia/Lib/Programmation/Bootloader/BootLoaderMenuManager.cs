@@ -659,14 +659,17 @@ namespace braroRia.Lib.Programmation.Bootloader
             bool IWasClosed = false;
             if (Sp == null)
                 return;
+            // Called by the watcher thread, the read already has the port: it neither waits for
+            // itself nor touches the flags of a transfer that waits meanwhile.
+            bool IAmWatcher = Thread.CurrentThread == t_activity;
 
-            _transfertPending = true;
-            freeze_event = true;
-            while (!_ActivityHolded)
+            if (!IAmWatcher) _transfertPending = true;
+            if (!IAmWatcher) freeze_event = true;
+            while (!_ActivityHolded && !IAmWatcher)
             {
                 System.Threading.Thread.Sleep(10);
             }
-            freeze_event = false;
+            if (!IAmWatcher) freeze_event = false;
 
             try
             {
@@ -722,21 +725,24 @@ namespace braroRia.Lib.Programmation.Bootloader
                 if (IWasClosed && Sp != null)
                     Sp.Close();
             }
-            _transfertPending = false;
+            if (!IAmWatcher) _transfertPending = false;
         }
         public void GetBoardVersion()
         {
             bool IWasClosed = false;
             if (Sp == null)
                 return;
+            // Called by the watcher thread, the read already has the port: it neither waits for
+            // itself nor touches the flags of a transfer that waits meanwhile.
+            bool IAmWatcher = Thread.CurrentThread == t_activity;
 
-            _transfertPending = true;
-            freeze_event = true;
-            while (!_ActivityHolded)
+            if (!IAmWatcher) _transfertPending = true;
+            if (!IAmWatcher) freeze_event = true;
+            while (!_ActivityHolded && !IAmWatcher)
             {
                 System.Threading.Thread.Sleep(10);
             }
-            freeze_event = false;
+            if (!IAmWatcher) freeze_event = false;
 
             try
             {
@@ -789,15 +795,14 @@ namespace braroRia.Lib.Programmation.Bootloader
                 if (IWasClosed && Sp != null)
                     Sp.Close();
             }
-            _transfertPending = false;
+            if (!IAmWatcher) _transfertPending = false;
         }
         
         private void Thread_Checkactivity()
         {
             DateTime lastVerification = DateTime.Now;
-            // Held while the two version queries run, so a transfer method waiting on
-            // _ActivityHolded does not start until they finish.
-            _ActivityHolded = true;
+            // Not held while the two version queries run (Started left _ActivityHolded false), so a
+            // transfer method started meanwhile waits until they finish.
             try
             {
                 // Opened here and kept open, so the calls below leave it open. It is closed only
@@ -820,12 +825,10 @@ namespace braroRia.Lib.Programmation.Bootloader
                             // every 2000 ms.
                             if ((DateTime.Now - lastVerification).TotalMilliseconds > 2000)
                             {
-                                // Held around the periodic version query so that a transfer
-                                // started meanwhile waits for the query to finish.
-                                _ActivityHolded = true;
+                                // Still not held, so that a transfer started meanwhile waits
+                                // for the query to finish.
                                 GetBootLoaderVersion();
                                 lastVerification = DateTime.Now;
-                                _ActivityHolded = false;
                             }
                         }
                         // Events are not raised while a transfer method is waiting for the loop to
