@@ -57,6 +57,14 @@ namespace braroRia.Tests
             return blmm;
         }
 
+        /// <summary>Stops the watcher thread and waits until it has closed the port.</summary>
+        public static void StopWatcher(BootLoaderMenuManager blmm)
+        {
+            blmm.Started = false;
+            for (int i = 0; i < 100 && blmm.Sp != null && blmm.Sp.IsOpen; i++)
+                Thread.Sleep(50);
+        }
+
         /// <summary>DetectBL on a new port, once what the board sent before is read away.</summary>
         public static bool DetectsBootloader(BootLoaderMenuManager blmm)
         {
