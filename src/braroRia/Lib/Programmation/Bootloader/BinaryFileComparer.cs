@@ -14,10 +14,11 @@ namespace braroRia.Lib.Programmation.Bootloader
             if (!File.Exists(FileName1)) { return false; }
             if (!File.Exists(FileName2)) { return false; }
 
-            BinaryReader BR1 = new BinaryReader(File.OpenRead(FileName1));
-            BinaryReader BR2 = new BinaryReader(File.OpenRead(FileName2));
+            BinaryReader BR1 = null, BR2 = null;
             try
             {
+                BR1 = new BinaryReader(File.OpenRead(FileName1));
+                BR2 = new BinaryReader(File.OpenRead(FileName2));
                 // On a length mismatch the loop below never runs, so differing lengths return
                 // false without reading any data.
                 if (BR1.BaseStream.Length != BR2.BaseStream.Length) { ok = false; }
@@ -27,7 +28,7 @@ namespace braroRia.Lib.Programmation.Bootloader
                 }
             }
             catch (Exception) { ok = false; }
-            finally { BR1.Close(); BR2.Close(); }
+            finally { if (BR1 != null) BR1.Close(); if (BR2 != null) BR2.Close(); }
             return ok;
         }
     }

@@ -216,6 +216,7 @@ namespace braroRia.Lib.Programmation.Bootloader
         public bool ManageParametricDownload(BinaryReader _br, string startAddress, string eraseLength)
         {
             bool IWasClosed = false;
+            bool success = true;
             if (Sp == null)
                 return false;
             if (_br == null)
@@ -308,21 +309,23 @@ namespace braroRia.Lib.Programmation.Bootloader
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                success = false;
                 Sp = null;
             }
             finally
             {
                 if (IWasClosed && Sp != null)
                     Sp.Close();
+                // Also on the early returns inside try, so the watcher thread is released.
+                _transfertPending = false;
             }
-            // The early returns inside try skip this line, so _transfertPending stays true and the
-            // watcher thread stays held.
-            _transfertPending = false;
-            return true;
+            return success && Ymm.Status != YModemStatus.Aborted;
         }
         public bool ManageParametricDownload(string fileName, string startAddress, string eraseLength)
         {
             bool IWasClosed = false;
+            bool success = true;
+            BinaryReader br = null;
             if (Sp == null)
                 return false;
 
@@ -380,24 +383,26 @@ namespace braroRia.Lib.Programmation.Bootloader
                 }
 
 
-                BinaryReader br = new BinaryReader(File.OpenRead(fileName));
+                br = new BinaryReader(File.OpenRead(fileName));
                 Ymm.DownloadFile(br, Path.GetFileName(fileName));
-                br.Close();
 
 
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                success = false;
                 Sp = null;
             }
             finally
             {
+                if (br != null)
+                    br.Close();
                 if (IWasClosed && Sp != null)
                     Sp.Close();
+                _transfertPending = false;
             }
-            _transfertPending = false;
-            return true;
+            return success && Ymm.Status != YModemStatus.Aborted;
         }
         public bool ManageDownload(string fileName)
         {
@@ -470,14 +475,16 @@ namespace braroRia.Lib.Programmation.Bootloader
             {
                 if (IWasClosed && Sp != null)
                     Sp.Close();
+                _transfertPending = false;
             }
-            _transfertPending = false;
             return success;
         }
 
         public bool ManageParametricUpload(string fileName,string startAddress,string uploadLength)
         {
             bool IWasClosed = false;
+            bool success = true;
+            BinaryWriter bw = null;
             if (Sp == null)
                 return false;
 
@@ -533,28 +540,32 @@ namespace braroRia.Lib.Programmation.Bootloader
                 if (File.Exists(fileName))
                     File.Delete(fileName);
 
-                BinaryWriter bw = new BinaryWriter(File.Create(fileName));
+                bw = new BinaryWriter(File.Create(fileName));
                 Ymm.UploadFile(bw,Path.GetFileName(fileName));
-                bw.Close();
 
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                success = false;
                 Sp = null;
             }
             finally
             {
+                if (bw != null)
+                    bw.Close();
                 if (IWasClosed && Sp != null)
                     Sp.Close();
+                _transfertPending = false;
             }
-            _transfertPending = false;
-            return true;
+            return success && Ymm.Status != YModemStatus.Aborted;
         }
 
         public bool ManageUpload(string fileName)
         {
             bool IWasClosed = false;
+            bool success = true;
+            BinaryWriter bw = null;
             if (Sp == null)
                 return false;
 
@@ -588,22 +599,24 @@ namespace braroRia.Lib.Programmation.Bootloader
                 if (File.Exists(fileName))
                     File.Delete(fileName);
 
-                BinaryWriter bw = new BinaryWriter(File.Create(fileName));
+                bw = new BinaryWriter(File.Create(fileName));
                 Ymm.UploadFile(bw,Path.GetFileName(fileName));
-                bw.Close();
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                success = false;
                 Sp = null;
             }
             finally
             {
+                if (bw != null)
+                    bw.Close();
                 if (IWasClosed && Sp != null)
                     Sp.Close();
+                _transfertPending = false;
             }
-            _transfertPending = false;
-            return true;
+            return success && Ymm.Status != YModemStatus.Aborted;
         }
 
         public bool JumpToApplication()
@@ -724,8 +737,8 @@ namespace braroRia.Lib.Programmation.Bootloader
             {
                 if (IWasClosed && Sp != null)
                     Sp.Close();
+                if (!IAmWatcher) _transfertPending = false;
             }
-            if (!IAmWatcher) _transfertPending = false;
         }
         public void GetBoardVersion()
         {
@@ -794,8 +807,8 @@ namespace braroRia.Lib.Programmation.Bootloader
             {
                 if (IWasClosed && Sp != null)
                     Sp.Close();
+                if (!IAmWatcher) _transfertPending = false;
             }
-            if (!IAmWatcher) _transfertPending = false;
         }
         
         private void Thread_Checkactivity()
@@ -848,6 +861,8 @@ namespace braroRia.Lib.Programmation.Bootloader
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                // The watcher has stopped, so a new port can be assigned.
+                Started = false;
                 Sp = null;
             }
             finally

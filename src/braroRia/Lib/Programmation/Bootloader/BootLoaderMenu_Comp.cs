@@ -46,6 +46,8 @@ namespace braroRia.Lib.Programmation.Bootloader
             get { return _blmm; }
             set
             {
+                if (_blmm != null)
+                    _blmm.OnActivity -= new EventHandler(_blmm_OnActivity);
                 _blmm = value;
 
                 if (_blmm != null)
@@ -63,7 +65,8 @@ namespace braroRia.Lib.Programmation.Bootloader
         {
             InitializeComponent();
 
-            ToolTip1 = new ToolTip();
+            components = new System.ComponentModel.Container();
+            ToolTip1 = new ToolTip(components);
             ToolTip1.SetToolTip(tb_EraseLength, "Download : Nombre d'octet à effacer (en octet)."
                                             + Environment.NewLine + "Attention effacement d'un multiple de pages flash." +
                                             Environment.NewLine + "Upload : Nombre d'octet à lire (en octet).");

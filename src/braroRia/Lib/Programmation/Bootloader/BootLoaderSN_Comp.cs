@@ -36,6 +36,8 @@ namespace braroRia.Lib.Programmation.Bootloader
             get { return _blmm; }
             set
             {
+                if (_blmm != null)
+                    _blmm.OnActivity -= new EventHandler(_blmm_OnActivity);
                 _blmm = value;
 
                 if (_blmm != null)
@@ -53,7 +55,8 @@ namespace braroRia.Lib.Programmation.Bootloader
         {
             InitializeComponent();
 
-            ToolTip1 = new ToolTip();
+            components = new System.ComponentModel.Container();
+            ToolTip1 = new ToolTip(components);
             ToolTip1.SetToolTip(tb_SN, "Saisir le numéro de série");
             SN_Address = "0803D7F0";
         }
@@ -266,7 +269,7 @@ namespace braroRia.Lib.Programmation.Bootloader
 
 
                 // Verification
-                if( RSN2 != WSN)
+                if( RSN2 != WSN.ToUpper())
                 {
                     bError = true;
                     MessageBox.Show("Erreur vérification : "+WSN+" <-> "+RSN2);

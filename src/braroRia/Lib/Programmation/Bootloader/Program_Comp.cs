@@ -15,7 +15,9 @@ namespace braroRia.Lib.Programmation.Bootloader {
                 return _blmm;
             }
             set {
-                // Each assignment of a non-null manager adds one more handler to its OnActivity.
+                // The handler moves from the previous manager to the new one.
+                if (_blmm != null)
+                    _blmm.OnActivity -= new EventHandler(_blmm_OnActivity);
                 _blmm = value;
                 if (_blmm != null)
                     _blmm.OnActivity += new EventHandler(_blmm_OnActivity);
@@ -47,7 +49,8 @@ namespace braroRia.Lib.Programmation.Bootloader {
 
         public Program_Comp() {
             InitializeComponent();
-            ToolTip1 = new ToolTip();
+            components = new System.ComponentModel.Container();
+            ToolTip1 = new ToolTip(components);
             ToolTip1.SetToolTip(this.tb_FileName, "Utilisation du bouton " + bp_OpenFile.Text + " obligatoire");
         }
 
@@ -224,7 +227,7 @@ namespace braroRia.Lib.Programmation.Bootloader {
                     return;
                 }
                 if (BinaryFileComparer.isEquals(this.ToolTip1.GetToolTip(this.tb_FileName), UploadTmpFile) == false) {
-                    MessageBox.Show(this, Blmm.Ymm.AbortType.ToString(), "Erreur Vérification des fichiers.", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(this, "Le fichier relu diffère du fichier à downloader.", "Erreur Vérification des fichiers.", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
             }
@@ -263,7 +266,7 @@ namespace braroRia.Lib.Programmation.Bootloader {
                         result = result + data.ToString("X2");
                     }
                     BR.Close();
-                    if (result != SignedSN) {
+                    if (result != SignedSN.ToUpper()) {
                         MessageBox.Show("Erreur vérification : " + SignedSN + " <-> " + result);
                         return;
                     }
