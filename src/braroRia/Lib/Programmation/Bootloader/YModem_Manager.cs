@@ -228,7 +228,12 @@ namespace braroRia.Lib.Programmation.Bootloader
                 DownloadFile(br, filename);
             }
             catch (Exception ex)
-            { }
+            {
+                // Une erreur (port, fichier) arrête le transfert.
+                Status = YModemStatus.Aborted;
+                AbortType = YModemAbortType.BySender;
+                Mode = YModemMode.None;
+            }
             finally
             {
                 // close du fichier
@@ -259,6 +264,7 @@ namespace braroRia.Lib.Programmation.Bootloader
             FileSize = bcf.fileSize;
 
             remainingDataByte = (int)FileSize;
+            validatedTransferedDataByte = 0;
 
             JournalExe.AddEvent("Start Download. Filesize = " + FileSize.ToString());
 
@@ -297,7 +303,10 @@ namespace braroRia.Lib.Programmation.Bootloader
                 } // end while loop
                 if ((bcf.Br.BaseStream.Position < FileSize) && Status != YModemStatus.DataTransfert)
                 {
+                    // SendAbort writes BySender; the reason DownloadDataPacket left is kept.
+                    YModemAbortType reason = AbortType;
                     SendAbort();
+                    AbortType = reason;
                 }
             }
             else
@@ -312,10 +321,13 @@ namespace braroRia.Lib.Programmation.Bootloader
                 EndDownload();
 
                 // With FileName empty, InitDownload sends the end-of-batch block 0, and a single
-                // ACK completes it.
-                FileName = "";
-                FileSize = 0;
-                InitDownload();
+                // ACK completes it. Not after an aborted EOT, whose status it would reset.
+                if (Status == YModemStatus.ClotureTransfert)
+                {
+                    FileName = "";
+                    FileSize = 0;
+                    InitDownload();
+                }
             }
 
             // vidage du buffer de lecture
@@ -527,6 +539,12 @@ namespace braroRia.Lib.Programmation.Bootloader
                     nbRetry++;
                 }
             } // End nbretry while < nbpacketretry
+            // Block 0 never accepted: no data block goes out.
+            if (!valide && (Status == YModemStatus.InitTransfert))
+            {
+                SendAbort();
+                AbortType = YModemAbortType.MaxRetry;
+            }
         }
 
         // Valide la reception du datapacket YModem
@@ -581,7 +599,7 @@ namespace braroRia.Lib.Programmation.Bootloader
             // The packet is built once, so every retry resends identical bytes.
             while ((nbRetry < MaxPacketRetry) && (Status == YModemStatus.DataTransfert) && !validChar)
             {
-                currentBlockDataSize = 0;
+                currentBlockDataSize = numDataRead;
                 JournalExe.AddEvent("Data Block " + CurrentBlock.ToString() + " : Start Transfert / retry " + nbRetry.ToString());
 
                 // vide les buffers de reception
@@ -698,6 +716,7 @@ namespace braroRia.Lib.Programmation.Bootloader
 
             DateTime startTime = DateTime.Now;
             int nbRetry = 0;
+            int nbCan = 0;
 
             JournalExe.AddEvent("End Transfert : start");
             while (!dataEnd && (Status == YModemStatus.ClotureTransfert) && nbRetry < MaxPacketRetry && (DateTime.Now - startTime).TotalSeconds <= WaitSYN_seconde)
@@ -727,7 +746,7 @@ namespace braroRia.Lib.Programmation.Bootloader
                                     break;
                                 }
                             case (byte)ControlChar.CAN:
-                                nbRetry++;
+                                nbCan++;
                                 JournalExe.AddEvent("End Transfert : Can received");
                                 break;
                             default:
@@ -736,9 +755,9 @@ namespace braroRia.Lib.Programmation.Bootloader
                         }
                     } // end if
                 }
-                // nbRetry counts CAN bytes and rounds without ACK, and any other byte resets it; a
-                // count of 2 marks the close as cancelled by the receiver and ends the outer loop.
-                if (nbRetry >= 2)
+                // nbRetry counts rounds without ACK, and any other byte resets it; nbCan counts CAN
+                // bytes, and 2 mark the close as cancelled by the receiver and end the outer loop.
+                if (nbCan >= 2)
                 {
                     Status = YModemStatus.Aborted;
                     AbortType = YModemAbortType.ByReceiver;
@@ -778,6 +797,10 @@ namespace braroRia.Lib.Programmation.Bootloader
             }
             catch (Exception ex)
             {
+                // Une erreur (port, fichier) arrête le transfert.
+                Status = YModemStatus.Aborted;
+                AbortType = YModemAbortType.BySender;
+                Mode = YModemMode.None;
             }
             finally
             {
@@ -977,7 +1000,8 @@ namespace braroRia.Lib.Programmation.Bootloader
             // recupere la taille du fichier
             string str = "";
             Int64 res = 0;
-            for (; (index < buffer.Length) && (buffer[index] != 0); index++)
+            // The size ends at a 0, or at the space before the optional date.
+            for (; (index < buffer.Length) && (buffer[index] != 0) && (buffer[index] != ' '); index++)
             {
                 str += ((char)buffer[index]).ToString();
             }
