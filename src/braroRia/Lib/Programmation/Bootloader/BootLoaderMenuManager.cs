@@ -188,8 +188,8 @@ namespace braroRia.Lib.Programmation.Bootloader
                 if (!BLDetected)
                 {
                     byte[] buff = new byte[2];
-                    buff[0] = 0x18;
-                    buff[1] = 0x18;
+                    buff[0] = (byte)ControlChar.CAN;
+                    buff[1] = (byte)ControlChar.CAN;
                     Sp.Write(buff, 0, 2);
                     Sp.Write(buff, 0, 2);
                 }
@@ -253,7 +253,7 @@ namespace braroRia.Lib.Programmation.Bootloader
                 int i, j = startAddress.Length + eraseLength.Length + 3;
                 byte[] buff = new byte[j];
                 i = 0;
-                buff[i++] = (byte)'5';
+                buff[i++] = (byte)BLMenuCommandChar.ParamDownloadFile;
                 foreach (char c in startAddress.ToCharArray())
                     buff[i++] = (byte)c;
                 buff[i++] = 0;
@@ -354,7 +354,7 @@ namespace braroRia.Lib.Programmation.Bootloader
                 int i, j = startAddress.Length + eraseLength.Length + 3;
                 byte[] buff = new byte[j];
                 i = 0;
-                buff[i++] = (byte)'5';
+                buff[i++] = (byte)BLMenuCommandChar.ParamDownloadFile;
                 foreach (char c in startAddress.ToCharArray())
                     buff[i++] = (byte)c;
                 buff[i++] = 0;
@@ -446,7 +446,7 @@ namespace braroRia.Lib.Programmation.Bootloader
                 if (!DetectBL())
                     return false;
                 byte[] buff = new byte[1];
-                buff[0] = (byte)'1';
+                buff[0] = (byte)BLMenuCommandChar.DownloadFile;
                 Sp.Write(buff, 0, 1);
 
                 Thread.Sleep(100);
@@ -510,7 +510,7 @@ namespace braroRia.Lib.Programmation.Bootloader
                 int i,j = startAddress.Length + uploadLength.Length + 3;
                 byte[] buff = new byte[j];
                 i = 0;
-                buff[i++] = (byte)'6';
+                buff[i++] = (byte)BLMenuCommandChar.ParamUploadFile;
                 foreach (char c in startAddress.ToCharArray())
                     buff[i++] = (byte)c;
                 buff[i++] = 0;
@@ -587,7 +587,7 @@ namespace braroRia.Lib.Programmation.Bootloader
                 // Unlike the other commands, this one is sent without first detecting the
                 // bootloader, and the reply is drained for only 1 s.
                 byte[] buff = new byte[1];
-                buff[0] = (byte)'2';
+                buff[0] = (byte)BLMenuCommandChar.UploadFile;
                 Sp.Write(buff, 0, 1);
 
                 DateTime start = DateTime.Now;
@@ -638,7 +638,7 @@ namespace braroRia.Lib.Programmation.Bootloader
                     Sp.Open();
                 }
                 byte[] buff = new byte[1];
-                buff[0] = (byte)'3';
+                buff[0] = (byte)BLMenuCommandChar.JumpToAppli;
                 Sp.Write(buff, 0, 1);
 
 
@@ -695,7 +695,7 @@ namespace braroRia.Lib.Programmation.Bootloader
                 if (!DetectBL())
                     return;
                 byte[] buff = new byte[1];
-                buff[0] = (byte)'s';
+                buff[0] = (byte)BLMenuCommandChar.VersionBL;
                 Sp.Write(buff, 0, 1);
                 Thread.Sleep(100);
                 DateTime stt = DateTime.Now;
@@ -768,7 +768,7 @@ namespace braroRia.Lib.Programmation.Bootloader
                 if (!DetectBL())
                     return;
                 byte[] buff = new byte[1];
-                buff[0] = (byte)'v';
+                buff[0] = (byte)BLMenuCommandChar.VersionBoard;
                 Sp.Write(buff, 0, 1);
                 Thread.Sleep(100);
                 DateTime stt = DateTime.Now;

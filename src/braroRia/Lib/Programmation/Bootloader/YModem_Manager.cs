@@ -367,7 +367,7 @@ namespace braroRia.Lib.Programmation.Bootloader
             nbRetry = 0;
             currentBlockDataSize = 0;
 
-            sendByte[0] = 0x01;
+            sendByte[0] = (byte)ControlChar.SOH;
             sendByte[1] = 0;
             sendByte[2] = 0xFF;
 
@@ -587,9 +587,9 @@ namespace braroRia.Lib.Programmation.Bootloader
 
             // start char STX in YModem mode
             if (DataBlockSize == 1024)
-                sendByte[0] = 0x02;
+                sendByte[0] = (byte)ControlChar.STX;
             else
-                sendByte[0] = 0x01;
+                sendByte[0] = (byte)ControlChar.SOH;
 
             // data block number and complement
             sendByte[1] = CurrentBlock;
@@ -1054,13 +1054,13 @@ namespace braroRia.Lib.Programmation.Bootloader
                         buffer[nbDataRx] = (byte)sp.ReadByte();
 
                         // recherche le mode 128 octets
-                        if ((nbDataRx == 0) && (buffer[nbDataRx] == (byte)(1)))
+                        if ((nbDataRx == 0) && (buffer[nbDataRx] == (byte)ControlChar.SOH))
                         {
                             // A first byte of SOH (1) means a 128-byte block, 133 bytes in all.
                             // Any other first byte is taken as the start of a 1029-byte block.
                             maxData = 128 + 5;
                             buffer = new byte[maxData];
-                            buffer[0] = 1;
+                            buffer[0] = (byte)ControlChar.SOH;
                         }
 
                         nbDataRx++;
