@@ -63,56 +63,56 @@ namespace App_MajS160Distrib
 				{
 					_s_200319 = new SoftwareParameters();
 					// Every entry here targets e_CmdMSP; S_200967 targets e_RoueSTM instead.
-					_s_200319.ED_Serial      = new EntryDesc( ezDicoPeriph.e_CmdMSP, 0x0005, 0x05 ,(byte) 0x08, EntryType.t_hexChar  ,0x08);
-					_s_200319.ED_RefSoft     = new EntryDesc( ezDicoPeriph.e_CmdMSP, 0x0008, 0x15 ,(byte) 0x02, EntryType.t_u16  ,0x01);
-					_s_200319.ED_VersionSoft = new EntryDesc( ezDicoPeriph.e_CmdMSP, 0x0008, 0x0C ,(byte) 0x02, EntryType.t_u16  ,0x01);
-					_s_200319.ED_SSVersionSoft = new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x18, (byte)0x02, EntryType.t_u16, 0x01);
-					_s_200319.ED_VersionHard = new EntryDesc( ezDicoPeriph.e_CmdMSP, 0x0008, 0x0D ,(byte) 0x02, EntryType.t_u16  ,0x01);
+					_s_200319.ED_Serial      = new EntryDesc( ezDicoPeriph.e_CmdMSP, 0x0005, 0x05 ,0x08, EntryType.t_hexChar  ,0x08);
+					_s_200319.ED_RefSoft     = new EntryDesc( ezDicoPeriph.e_CmdMSP, 0x0008, 0x15 ,0x02, EntryType.t_u16  ,0x01);
+					_s_200319.ED_VersionSoft = new EntryDesc( ezDicoPeriph.e_CmdMSP, 0x0008, 0x0C ,0x02, EntryType.t_u16  ,0x01);
+					_s_200319.ED_SSVersionSoft = new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x18, 0x02, EntryType.t_u16, 0x01);
+					_s_200319.ED_VersionHard = new EntryDesc( ezDicoPeriph.e_CmdMSP, 0x0008, 0x0D ,0x02, EntryType.t_u16  ,0x01);
 
 					// Entries read for programming.
 					_s_200319.ProgParameters.entries = new List<EntryDesc>( 
 																    new  EntryDesc[] {
-																	new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x02, (byte) 0x01, EntryType.t_u8, 0x01)
-																	, new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x16, (byte) 0x01, EntryType.t_bool, 0x01)
+																	new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x02, 0x01, EntryType.t_u8, 0x01)
+																	, new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x16, 0x01, EntryType.t_bool, 0x01)
 																	  });
 
 					// Table pour la lecture des Paramètres roue :
 					_s_200319.ConfigParameters.entries = new List<EntryDesc>
 					(
 						new  EntryDesc[] {
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x07, (byte) 0x0A, EntryType.t_s16, 0x05),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x08, (byte) 0x0A, EntryType.t_s16, 0x05),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x0C, (byte) 0x0A, EntryType.t_s16, 0x05),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x0D, (byte) 0x0A, EntryType.t_s16, 0x05),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x11, (byte) 0x0A, EntryType.t_s16, 0x05),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x12, (byte) 0x0A, EntryType.t_s16, 0x05),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x16, (byte) 0x0A, EntryType.t_s16, 0x05),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x17, (byte) 0x0A, EntryType.t_s16, 0x05),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x07, 0x0A, EntryType.t_s16, 0x05),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x08, 0x0A, EntryType.t_s16, 0x05),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x0C, 0x0A, EntryType.t_s16, 0x05),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x0D, 0x0A, EntryType.t_s16, 0x05),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x11, 0x0A, EntryType.t_s16, 0x05),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x12, 0x0A, EntryType.t_s16, 0x05),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x16, 0x0A, EntryType.t_s16, 0x05),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0001, 0x17, 0x0A, EntryType.t_s16, 0x05),
 
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0005, 0x02, (byte) 0x02, EntryType.t_u16, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0005, 0x64, (byte) 0x01, EntryType.t_u8, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0005, 0x67, (byte) 0x08, EntryType.t_hexChar, 0x08),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0005, 0x69, (byte) 0x01, EntryType.t_u8, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0005, 0x6C, (byte) 0x08, EntryType.t_hexChar, 0x08),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0005, 0x02, 0x02, EntryType.t_u16, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0005, 0x64, 0x01, EntryType.t_u8, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0005, 0x67, 0x08, EntryType.t_hexChar, 0x08),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0005, 0x69, 0x01, EntryType.t_u8, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0005, 0x6C, 0x08, EntryType.t_hexChar, 0x08),
 
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x02, (byte) 0x01, EntryType.t_u8, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x04, (byte) 0x02, EntryType.t_u16, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x05, (byte) 0x02, EntryType.t_u16, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x07, (byte) 0x02, EntryType.t_u16, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x0A, (byte) 0x01, EntryType.t_u8, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x0F, (byte) 0x01, EntryType.t_u8, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x10, (byte) 0x02, EntryType.t_u16, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x11, (byte) 0x01, EntryType.t_bool, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x12, (byte) 0x01, EntryType.t_u8, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x14, (byte) 0x01, EntryType.t_bool, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x19, (byte) 0x02, EntryType.t_u16, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x1D, (byte) 0x01, EntryType.t_u8, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x1E, (byte) 0x02, EntryType.t_s16, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x1F, (byte) 0x01, EntryType.t_bool, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x20, (byte) 0x01, EntryType.t_bool, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x02, 0x01, EntryType.t_u8, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x04, 0x02, EntryType.t_u16, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x05, 0x02, EntryType.t_u16, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x07, 0x02, EntryType.t_u16, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x0A, 0x01, EntryType.t_u8, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x0F, 0x01, EntryType.t_u8, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x10, 0x02, EntryType.t_u16, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x11, 0x01, EntryType.t_bool, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x12, 0x01, EntryType.t_u8, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x14, 0x01, EntryType.t_bool, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x19, 0x02, EntryType.t_u16, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x1D, 0x01, EntryType.t_u8, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x1E, 0x02, EntryType.t_s16, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x1F, 0x01, EntryType.t_bool, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x0008, 0x20, 0x01, EntryType.t_bool, 0x01),
 
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x00FE, 0x14, (byte) 0x08, EntryType.t_byteTab, 0x01),
-				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x00FE, 0x15, (byte) 0x08, EntryType.t_byteTab, 0x01)
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x00FE, 0x14, 0x08, EntryType.t_byteTab, 0x01),
+				new EntryDesc(ezDicoPeriph.e_CmdMSP, 0x00FE, 0x15, 0x08, EntryType.t_byteTab, 0x01)
 							}
 					);
 
@@ -132,53 +132,53 @@ namespace App_MajS160Distrib
 				if(_s_200967==null)
 				{
 					_s_200967 = new SoftwareParameters();
-					_s_200967.ED_Serial        = new EntryDesc (ezDicoPeriph.e_RoueSTM, 0x0005, 0x08 ,(byte) 0x08, EntryType.t_hexChar ,0x08);
-					_s_200967.ED_RefSoft       = new EntryDesc (ezDicoPeriph.e_RoueSTM, 0x0005, 0x15 ,(byte) 0x02, EntryType.t_u16  ,0x01);
-					_s_200967.ED_VersionSoft   = new EntryDesc (ezDicoPeriph.e_RoueSTM, 0x0005, 0x14 ,(byte) 0x02, EntryType.t_u16  ,0x01);
-					_s_200967.ED_SSVersionSoft = new EntryDesc (ezDicoPeriph.e_RoueSTM, 0x0005, 0x09 ,(byte) 0x02, EntryType.t_u16  ,0x01);
-					_s_200967.ED_VersionHard   = new EntryDesc (ezDicoPeriph.e_RoueSTM, 0x0005, 0x16 ,(byte) 0x02, EntryType.t_u16  ,0x01);
+					_s_200967.ED_Serial        = new EntryDesc (ezDicoPeriph.e_RoueSTM, 0x0005, 0x08 ,0x08, EntryType.t_hexChar ,0x08);
+					_s_200967.ED_RefSoft       = new EntryDesc (ezDicoPeriph.e_RoueSTM, 0x0005, 0x15 ,0x02, EntryType.t_u16  ,0x01);
+					_s_200967.ED_VersionSoft   = new EntryDesc (ezDicoPeriph.e_RoueSTM, 0x0005, 0x14 ,0x02, EntryType.t_u16  ,0x01);
+					_s_200967.ED_SSVersionSoft = new EntryDesc (ezDicoPeriph.e_RoueSTM, 0x0005, 0x09 ,0x02, EntryType.t_u16  ,0x01);
+					_s_200967.ED_VersionHard   = new EntryDesc (ezDicoPeriph.e_RoueSTM, 0x0005, 0x16 ,0x02, EntryType.t_u16  ,0x01);
 
 					// Programming entries for this version are both u8 values in group 0x0004.
 					_s_200967.ProgParameters.entries = new List<EntryDesc>(
 																    new  EntryDesc[] {
-																	new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x1C, (byte) 0x01, EntryType.t_u8, 0x01)
-																	, new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x21, (byte) 0x01, EntryType.t_u8, 0x01)
+																	new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x1C, 0x01, EntryType.t_u8, 0x01)
+																	, new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x21, 0x01, EntryType.t_u8, 0x01)
 																	  });
 
 					// Table pour la lecture des Paramètres roue :
 					_s_200967.ConfigParameters.entries = new List<EntryDesc>
 					(
 						new  EntryDesc[] {
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0001, 0x28, (byte) 0x0A, EntryType.t_s16, 0x05),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0001, 0x29, (byte) 0x0A, EntryType.t_s16, 0x05),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0001, 0x2A, (byte) 0x0A, EntryType.t_s16, 0x05),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0001, 0x2B, (byte) 0x0A, EntryType.t_s16, 0x05),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0001, 0x28, 0x0A, EntryType.t_s16, 0x05),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0001, 0x29, 0x0A, EntryType.t_s16, 0x05),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0001, 0x2A, 0x0A, EntryType.t_s16, 0x05),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0001, 0x2B, 0x0A, EntryType.t_s16, 0x05),
 
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x01, (byte) 0x01, EntryType.t_bool, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x04, (byte) 0x01, EntryType.t_bool, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x05, (byte) 0x01, EntryType.t_bool, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x06, (byte) 0x02, EntryType.t_u16, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x07, (byte) 0x01, EntryType.t_bool, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x08, (byte) 0x02, EntryType.t_u16, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x09, (byte) 0x02, EntryType.t_u16, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x0A, (byte) 0x01, EntryType.t_bool, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x0B, (byte) 0x01, EntryType.t_u8, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x0C, (byte) 0x01, EntryType.t_u8, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x1D, (byte) 0x01, EntryType.t_u8, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x2B, (byte) 0x02, EntryType.t_u16, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x2C, (byte) 0x02, EntryType.t_u16, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x01, 0x01, EntryType.t_bool, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x04, 0x01, EntryType.t_bool, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x05, 0x01, EntryType.t_bool, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x06, 0x02, EntryType.t_u16, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x07, 0x01, EntryType.t_bool, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x08, 0x02, EntryType.t_u16, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x09, 0x02, EntryType.t_u16, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x0A, 0x01, EntryType.t_bool, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x0B, 0x01, EntryType.t_u8, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x0C, 0x01, EntryType.t_u8, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x1D, 0x01, EntryType.t_u8, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x2B, 0x02, EntryType.t_u16, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0004, 0x2C, 0x02, EntryType.t_u16, 0x01),
 
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x0C, (byte) 0x01, EntryType.t_u8, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x0E, (byte) 0x01, EntryType.t_u8, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x16, (byte) 0x01, EntryType.t_u8, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x17, (byte) 0x01, EntryType.t_bool, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x18, (byte) 0x01, EntryType.t_bool, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x1A, (byte) 0x02, EntryType.t_u16, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x1F, (byte) 0x01, EntryType.t_bool, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x27, (byte) 0x01, EntryType.t_bool, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x0C, 0x01, EntryType.t_u8, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x0E, 0x01, EntryType.t_u8, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x16, 0x01, EntryType.t_u8, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x17, 0x01, EntryType.t_bool, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x18, 0x01, EntryType.t_bool, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x1A, 0x02, EntryType.t_u16, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x1F, 0x01, EntryType.t_bool, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x0005, 0x27, 0x01, EntryType.t_bool, 0x01),
 
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x00FE, 0x14, (byte) 0x08, EntryType.t_byteTab, 0x01),
-				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x00FE, 0x15, (byte) 0x08, EntryType.t_byteTab, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x00FE, 0x14, 0x08, EntryType.t_byteTab, 0x01),
+				new EntryDesc(ezDicoPeriph.e_RoueSTM, 0x00FE, 0x15, 0x08, EntryType.t_byteTab, 0x01),
 							});  
 	}
 	return _s_200967;

@@ -260,7 +260,7 @@ namespace braroRia.Lib.Programmation.Bootloader {
                         return;
                     }
                     while (BR.BaseStream.Position < BR.BaseStream.Length) {
-                        byte data = (byte)BR.ReadByte();
+                        byte data = BR.ReadByte();
                         // X2 gives uppercase digits, matching the uppercase that tb_SN_KeyPress
                         // forces on typed input.
                         result = result + data.ToString("X2");
@@ -285,7 +285,7 @@ namespace braroRia.Lib.Programmation.Bootloader {
 
         private void tb_SN_KeyPress(object sender, KeyPressEventArgs e) {
             // Backspace (code 8) is let through so the field can still be edited.
-            if ((int)e.KeyChar == 8)
+            if (e.KeyChar == 8)
                 return;
             // Only hex digits are accepted, and letters are stored in uppercase.
             if (char.IsNumber(e.KeyChar) || (char.ToLower(e.KeyChar) >= 'a' && char.ToLower(e.KeyChar) <= 'f'))

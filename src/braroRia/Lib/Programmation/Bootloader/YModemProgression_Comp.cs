@@ -124,7 +124,7 @@ namespace braroRia.Lib.Programmation.Bootloader
                 if (((YModem_Manager)sender).CurrentBlock > pb_BlockProgression.Maximum)
                     pb_BlockProgression.Value = pb_BlockProgression.Maximum;
                 else
-                    pb_BlockProgression.Value = (int)((YModem_Manager)sender).CurrentBlock;
+                    pb_BlockProgression.Value = ((YModem_Manager)sender).CurrentBlock;
                 
 
                 lab_BlockCount.Text = "Block " + ((YModem_Manager)sender).CurrentBlock.ToString() + "/" + ((YModem_Manager)sender).TotalBlock.ToString();

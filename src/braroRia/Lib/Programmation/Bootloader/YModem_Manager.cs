@@ -594,7 +594,7 @@ namespace braroRia.Lib.Programmation.Bootloader
             // data block number and complement
             sendByte[1] = CurrentBlock;
             // Block number and its one's complement; block 3 goes out as 3 and 252.
-            sendByte[2] = (byte)((byte)0xFF - CurrentBlock);
+            sendByte[2] = (byte)(0xFF - CurrentBlock);
 
             // The packet is built once, so every retry resends identical bytes.
             while ((nbRetry < MaxPacketRetry) && (Status == YModemStatus.DataTransfert) && !validChar)
@@ -1074,7 +1074,7 @@ namespace braroRia.Lib.Programmation.Bootloader
 
                     // Number and complement must match CurrentBlock, so block 3 must arrive as 3
                     // and 252. The CRC covers the data bytes only.
-                    if ((buffer[1] != (byte)((byte)0xFF - buffer[2])) || (buffer[1] != CurrentBlock))
+                    if ((buffer[1] != (byte)(0xFF - buffer[2])) || (buffer[1] != CurrentBlock))
                     {
                         // Frame invalide, on renvoie un NAK
                         SendControlChar(ControlChar.NAK);
