@@ -271,15 +271,13 @@ namespace braroRia.Lib.Programmation.Bootloader
                     return false;
                 {
                     // Flush Rx Buffer before writing request
-                    string resp = "";
-
                     DateTime start = DateTime.Now;
                     // Whatever arrives during these 5 s is read and discarded, so the YModem
                     // transfer starts with an empty receive buffer.
                     while ((DateTime.Now - start).TotalSeconds < 5)
                     {
                         if (Sp.BytesToRead > 0)
-                            resp += (char)Sp.ReadByte();
+                            Sp.ReadByte();
                     }
 
                     Sp.Write(buff, 0, j);
@@ -292,13 +290,11 @@ namespace braroRia.Lib.Programmation.Bootloader
 
                     // Flush Rx Buffer After writing request
                     {
-                        string resp2 = "";
-
                         DateTime start2 = DateTime.Now;
                         while ((DateTime.Now - start2).TotalSeconds < 5)
                         {
                             if (Sp.BytesToRead > 0)
-                                resp2 += (char)Sp.ReadByte();
+                                Sp.ReadByte();
                         }
                     }
                 }
@@ -341,8 +337,6 @@ namespace braroRia.Lib.Programmation.Bootloader
             {
                 if (!File.Exists(fileName))
                     return false;
-                FileInfo fi = new FileInfo(fileName);
-                long fLen = fi.Length;
                 if ((startAddress == String.Empty) || (startAddress.Length > 8))
                     return false;
                 startAddress = "0x" + startAddress;
@@ -412,7 +406,6 @@ namespace braroRia.Lib.Programmation.Bootloader
             BinaryReader br = new BinaryReader(File.OpenRead(fileName));
             if (br == null)
                 return false;
-            long fLen = br.BaseStream.Length;
             BinCodeFile bcf = new BinCodeFile(br, Path.GetFileName(fileName), (int)TargetEnum.STM32);
             bool success = ManageDownload(bcf);
             bcf.Close();

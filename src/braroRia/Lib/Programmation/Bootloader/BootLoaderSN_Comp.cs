@@ -141,9 +141,7 @@ namespace braroRia.Lib.Programmation.Bootloader
             if(SN.Length!=16)
                 bOK = false;
 
-            char[] tabSN;
-            tabSN = SN.ToCharArray();
-            foreach(char caract in tabSN)
+            foreach(char caract in SN.ToCharArray())
             {
                 if(char.IsNumber(caract)==false)
                 {

@@ -140,7 +140,7 @@ namespace braroRia.Lib.Programmation.Bootloader {
             } else {
                 // A cancelled or missing selection clears the stored path, so the sequence reports
                 // a missing file.
-                this.tb_FileName.Text =Path.GetFileName("");
+                this.tb_FileName.Text = "";
                 this.ToolTip1.SetToolTip(this.tb_FileName, "");
             }
         }

@@ -1069,8 +1069,7 @@ namespace braroRia.Lib.Programmation.Bootloader
                 // Only a complete block is checked; a short one gets NAK.
                 if (nbDataRx == maxData)
                 {
-                    UInt16 crc = new UInt16();
-                    crc = ComputeCRC(buffer, 3, maxData - 5);
+                    UInt16 crc = ComputeCRC(buffer, 3, maxData - 5);
 
                     // Number and complement must match CurrentBlock, so block 3 must arrive as 3
                     // and 252. The CRC covers the data bytes only.
