@@ -79,18 +79,18 @@ namespace braroRia.Lib.Programmation.Bootloader
 
 
             // Cherche le sender
-            BootLoaderMenuManager CE = (BootLoaderMenuManager)sender;
+            BootLoaderMenuManager blmm = (BootLoaderMenuManager)sender;
             if (sender != null)
             {
-                lab_VerBL.Text = CE.VersionBL;
+                lab_VerBL.Text = blmm.VersionBL;
                 lab_VerBL.Invalidate();
                 lab_VerBL.Refresh();
 
-                lab_VerBoard.Text = CE.VersionBoard;
+                lab_VerBoard.Text = blmm.VersionBoard;
                 lab_VerBoard.Invalidate();
                 lab_VerBoard.Refresh();
 
-                if (CE.BLDetected)
+                if (blmm.BLDetected)
                 {
                     pan_Activity.BackColor = Color.LightGreen;
                     pan_Activity.Invalidate();
