@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace braroRia.Tests
 {
-    /// <summary>Answers the message boxes a job shows on this thread, as its user would.</summary>
+    /// <summary>Answers the message boxes shown on this thread, as their user would.</summary>
     static class MessageBoxes
     {
         /// <summary>Runs the action, closing each message box it shows; returns their texts.</summary>

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace braroRia.Tests
 {
-    /// <summary>The main window's jobs, on its own controls, against the board stand-in.</summary>
+    /// <summary>The main window's commands, on its own controls, against the board stand-in.</summary>
     [Collection("Board")]
     public class WindowTests : IDisposable
     {
